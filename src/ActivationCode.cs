@@ -267,6 +267,7 @@ namespace TELTATRO.ActivationCommonKit
                 return null;
             }
             string xml = null;
+            XmlDocument doc = new XmlDocument();
 
             try
             {
@@ -280,16 +281,14 @@ namespace TELTATRO.ActivationCommonKit
                 {
                     xml = StringCipher.Decrypt(activationCodeXml, string.Format("{0}-{1}", licenseKey, machineID));
                 }
+                // A wrong key can pass the padding check and give text that is no XML, so the
+                // parse is covered by the same catch.
+                doc.InnerXml = xml;
             }
             catch
             {
                 return null;
             }
-
-            XmlDocument doc = new XmlDocument();
-            // Decryption failures return null above, but XML that decrypts yet will not parse
-            // throws here.
-            doc.InnerXml = xml;
 
             string code = doc.DocumentElement.GetAttributeString("code", "", true, null);
 
@@ -308,6 +307,7 @@ namespace TELTATRO.ActivationCommonKit
                 return null;
             }
             string xml = null;
+            XmlDocument doc = new XmlDocument();
 
             try
             {
@@ -319,14 +319,12 @@ namespace TELTATRO.ActivationCommonKit
                 {
                     xml = StringCipher.Decrypt(activationCodeXml, string.Format("{0}-{1}", licenseKey, machineID));
                 }            
+                doc.InnerXml = xml;
             }
             catch
             {
                 return null;
             }
-
-            XmlDocument doc = new XmlDocument();
-            doc.InnerXml = xml;
 
             string binaryDate = doc.DocumentElement.GetAttributeString(property, string.Empty, true, null);
 

@@ -113,10 +113,6 @@ namespace TELTATRO.ActivationCommonKit
             }
         }
 
-        /// <summary>
-        /// ProductTitle and Code do not raise PropertyChanged, so bound views will not refresh when
-        /// they change.
-        /// </summary>
         public string ProductTitle
         {
             get
@@ -125,7 +121,11 @@ namespace TELTATRO.ActivationCommonKit
             }
             set
             {
-                mProductTitle = value;
+                if (mProductTitle != value)
+                {
+                    mProductTitle = value;
+                    OnPropertyChanged("ProductTitle");
+                }
             }
         }
 
@@ -137,7 +137,11 @@ namespace TELTATRO.ActivationCommonKit
             }
             set
             {
-                mCode = value;
+                if (mCode != value)
+                {
+                    mCode = value;
+                    OnPropertyChanged("Code");
+                }
             }
         }
 

@@ -28,8 +28,12 @@ namespace TELTATRO.ActivationCommonKit
             {
                 try
                 {
-                    // An integer cast to an enum never throws, so digits with no matching
-                    // LicenseType pass through as undefined values rather than Invalid.
+                    // An integer cast to an enum never throws, so a digit with no matching
+                    // LicenseType throws here and the catch gives Invalid.
+                    if (Enum.IsDefined(typeof(LicenseType), int_key) == false)
+                    {
+                        throw new ArgumentOutOfRangeException("licenseKey");
+                    }
                     type = (LicenseType)int_key;
                 }
                 catch

@@ -157,6 +157,26 @@ namespace TELTATRO.ActivationCommonKit
     {
         public int ActivationID { get; set; }
     }
+    public class RegisterUserRequest
+    {
+        public string LicenseKey { get; set; }
+        public string ProductCode { get; set; }
+        public int MajorVersion { get; set; }
+        public int MinorVersion { get; set; }
+        public string Title { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string MiddleInitial { get; set; }
+        public string EmailAddress { get; set; }
+        public string Address1 { get; set; }
+        public string Address2 { get; set; }
+        public string City { get; set; }
+        public string State { get; set; }
+        public string ZipCode { get; set; }
+        public string Country { get; set; }
+        public string Company { get; set; }
+        public string PhoneNumber { get; set; }
+    }
     public class ReleaseSessionByIDRequest
     {
         public int SessionID { get; set; }
