@@ -1,5 +1,5 @@
 // The library's start: what a caller of ActivationCommonKit does, run against the stand-in server
-// whose address is the one argument, e.g. dotnet run --project example -- http://127.0.0.1:5080/
+// whose address is its one argument (README.md gives both commands).
 using System;
 using System.IO;
 using System.Security.Cryptography;
