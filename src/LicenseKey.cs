@@ -54,19 +54,19 @@ namespace TELTATRO.ActivationCommonKit
         /// </summary>
         public static string InjectDividers(string data)
         {
-            StringBuilder inc_builder = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
 
             int j = 0;
             for (int i = 0; i < data.Length; i++)
             {
                 if (j % 5 == 0 && j > 0)
                 {
-                    inc_builder.Append("-");
+                    builder.Append("-");
                 }
-                inc_builder.Append(data[i]);
+                builder.Append(data[i]);
                 j++;
             }
-            return inc_builder.ToString();
+            return builder.ToString();
         }
 
         public static bool IsSubscriptionKey(string licenseKey)
